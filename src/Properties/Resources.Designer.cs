@@ -205,7 +205,7 @@ namespace Ixmebex.KnxPanel.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to knxpanel for ETS6|*.etsknxpanel.
+        ///   Looks up a localized string similar to knxpanel for ETS6.
         /// </summary>
         public static string EtsKiqFileFilter {
             get {
