@@ -295,6 +295,8 @@ namespace Ixmebex.KnxPanel
         }
         private void EnforceWriteAccess(IEnumerable<Device> devices)
         {
+            foreach (var device in devices)
+                Model.Utils.CheckETSFileAccess(device.ParentProject, Logger);
         }
 
 
@@ -327,7 +329,8 @@ namespace Ixmebex.KnxPanel
 
             // Title is passed as a delegate so the view model sees later title changes from the
             // configuration dialog.
-            return new IxmebexAppUi() { DataContext = new IxmebexAppVm(this, devices, () => Title, _project) };
+            _ixmebexAppUi.DataContext = new IxmebexAppVm(this, devices, () => Title, _project);
+            return _ixmebexAppUi;
         }
         public void OnProjectOpened(Project openedProject)
         {

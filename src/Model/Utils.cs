@@ -1,4 +1,5 @@
 using Knx.Ets.Sdk;
+using Knx.Ets.Sdk.Project;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -67,6 +68,19 @@ namespace Ixmebex.KnxPanel.Model
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Throws when the project accepts no changes, so nothing is written to it.
+        /// </summary>
+        internal static void CheckETSFileAccess(Project project, Logger logger)
+        {
+            if (project.IsReadOnly)
+            {
+                string msg = string.Format("Project {0} is read-only: the device can't be changed", project.Name);
+                logger?.Error(msg);
+                throw new Exception(msg);
+            }
         }
 
         /// <summary>

@@ -196,7 +196,7 @@ namespace Ixmebex.KnxPanel.Operation
             // Compatibility check of Version-info
             try
             {
-                vision_file_Version.CheckVersion(_byteArraysInImportFile, _logger);
+                vision_Version = vision_file_Version.CheckVersion(_byteArraysInImportFile, _logger);
             }
             catch (Exception e)
             {
@@ -290,8 +290,7 @@ namespace Ixmebex.KnxPanel.Operation
 
                     _device.SetBinaryData("FunctionTexts", _byteArraysInImportFile[_index_functionTextbyteArraysInImportFile]);
 
-                    // P-1_R-1 holds the plug-in's own version packed into one number, not the
-                    // file's version.
+                    // P-1_R-1 holds the imported file's version packed into one number.
                     var parameterIdToVersion = new Dictionary<string, uint> { { "P-1_R-1", vision_file_Version.Convert2UShort(vision_Version) } };
                     _device.SetParameterValues(parameterIdToVersion);
 
