@@ -256,6 +256,7 @@ namespace Ixmebex.KnxPanel.Model
                     }
 
                     _dataPointTypes = value;
+                    OnPropertyChanged(nameof(DatapointTypes));
                 }
             }
         }

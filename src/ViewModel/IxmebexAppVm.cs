@@ -11,7 +11,6 @@ using Knx.Ets.Sdk.Project;
 using Ixmebex.KnxPanel.Model;
 using Ixmebex.KnxPanel.Operation;
 using Ixmebex.KnxPanel.Service;
-using Ixmebex.KnxPanel.Utility;
 
 namespace Ixmebex.KnxPanel.ViewModel
 {
@@ -95,6 +94,7 @@ namespace Ixmebex.KnxPanel.ViewModel
         {
             // Stored so that UpdateFile can import the same file again without asking for it.
             previous_path = path;
+            ButtonUpdate_isEnabled = true;
 
             // A new ETS_Objects is built for each import, so no state is carried over from an
             // earlier run.
