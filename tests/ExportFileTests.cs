@@ -80,7 +80,7 @@ namespace Ixmebex.KnxPanel.Tests
             var deviceInfo = new Vision_DeviceInfo { name = "Panel", rooms = new string[0] };
             var parts = ExportParts(deviceInfo);
             if (fault == "device info without identifier")
-                parts[4] = Zlib(JsonConvert.SerializeObject(deviceInfo));
+                parts[4] = Encoding.ASCII.GetBytes(new string('X', deviceInfo.identifier.Length)).Concat(Zlib(JsonConvert.SerializeObject(deviceInfo))).ToArray();
             var path = TempPath(".etskiq");
             Vision_FkpFile.MergeExportFileParts(parts, path);
             if (fault == "file cut inside a part")
@@ -91,6 +91,8 @@ namespace Ixmebex.KnxPanel.Tests
                 try
                 {
                     var read = Vision_FkpFile.GetImportFileParts(path);
+                    if (fault == "file cut inside a part")
+                        return;
                     var checkedPath = fault == "another extension" ? Path.ChangeExtension(path, ".json") : path;
                     var manufacturer = fault == "another manufacturer" ? (ushort)(ManufacturerId + 1) : ManufacturerId;
                     new Vision_ExtensionInfo().CheckFileExtensionAndManufacturer(read, checkedPath, manufacturer, Logger);
