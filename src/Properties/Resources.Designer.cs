@@ -114,7 +114,7 @@ namespace Ixmebex.KnxPanel.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to New.
+        ///   Looks up a localized string similar to Deleted.
         /// </summary>
         public static string Deleted {
             get {
