@@ -22,7 +22,7 @@ namespace Ixmebex.KnxPanel.Tests
 
         private const string Objects = @"{
             'elements': { 'objects_list': {
-                'e1': { '@class': 'psoe_dimmer', 'function_map': { 'switch': '1', 'value': '2' } },
+                'e1': { '@class': 'psoe_dimmer', 'function_map': { 'switch': '1', 'value': '2', 'dim': '' } },
                 'e2': { '@class': 'psoe_thermo_logic', 'function_map': { }, 'thermo_id': 't1' } } },
             'thermo': { 'objects_list': {
                 't1': { 'thermo': { 'idactual': '3', 'items': { 'setpoint': '4', 'mode': '' }, 'win_enable': true }, 'id_win': '5' } } },

@@ -136,6 +136,10 @@ namespace Ixmebex.KnxPanel.Model
                                         {
                                             string functionKey = funMap.Name;
                                             string objectId = (string)funMap.Value;
+                                            // An unassigned function has an empty object id and
+                                            // links no object.
+                                            if (string.IsNullOrEmpty(objectId))
+                                                continue;
 
                                             // An object id may belong to only one element
                                             // function; a second claim aborts the import, because
