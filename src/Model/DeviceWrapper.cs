@@ -34,8 +34,7 @@ namespace Ixmebex.KnxPanel.Model
         private IEnumerable<DataPointWrapper> _dataPointTypes;
         private readonly Dispatcher _dispatcher;
         /// <summary>
-        /// May be null; every use below goes through ?. except the subtype error path in
-        /// UpdateCommunicationObjects.
+        /// May be null; every use below goes through ?.
         /// </summary>
         private Knx.Ets.Sdk.Logger _logger = null;
         
@@ -194,9 +193,9 @@ namespace Ixmebex.KnxPanel.Model
                     this._logger?.WarnFormat("Problem to convert the FLags of the item: {0}, {1}", co.Number, co.Text);
                 }
 
-                // Reads only the first datapoint type; an object with no types makes this index
-                // throw outside the try.
-                if (co.DatapointTypes[0].Id != null)
+                // Reads only the first datapoint type; an object with no types keeps type and
+                // subtype at 0.
+                if (co.DatapointTypes.Count > 0 && co.DatapointTypes[0].Id != null)
                 {
                     try
                     {
@@ -393,7 +392,8 @@ namespace Ixmebex.KnxPanel.Model
 
         /// <summary>
         /// Objects in the input that are not active on the device are skipped silently. A DptNumber
-        /// of 0 leaves the object's type, flags and function text untouched; only its name is set.
+        /// of 0, or one missing from the master data, leaves the object's type, flags and function
+        /// text untouched; only its name is set.
         /// </summary>
         public void UpdateCommunicationObjects(Dictionary<uint, ComObjectInfo> number2ComObjectInfo,
             Dictionary<uint, ETS_Diff_Object> diff_New_ActiveComObjects)
@@ -420,6 +420,7 @@ namespace Ixmebex.KnxPanel.Model
                         if (datapointType == null)
                         {
                             this._logger?.ErrorFormat("Datapoint type with {0}: not found.", dptId);
+                            continue;
                         }
                         else
                         {
@@ -441,8 +442,6 @@ namespace Ixmebex.KnxPanel.Model
                             }
                         }
 
-                        // Runs even when the type was not found, so the old types are cleared
-                        // before the null type below is used.
                         comObjectInstanceRef.DatapointTypes.Clear();
 
                         if (comObjectInfo.DpstNumber != null)
@@ -461,8 +460,6 @@ namespace Ixmebex.KnxPanel.Model
                                 dpstId = $"DPST-{comObjectInfo.DptNumber}-{comObjectInfo.DpstNumber}";
                             }
 
-                            // datapointType can be null here if the lookup above failed, which
-                            // makes this throw.
                             var datapointSubtype = datapointType.DatapointSubtypes
                                 .Cast<DatapointSubtype>()
                                 .FirstOrDefault(b => b.Id.Equals(dpstId, StringComparison.OrdinalIgnoreCase));
@@ -477,7 +474,7 @@ namespace Ixmebex.KnxPanel.Model
                                 string msg =
                                     $"Error decoding datapoint subtype for the Group Object:\n\n   {comObjectInstanceRef.Number}. {comObjectInstanceRef.Text} with DTST = {comObjectInfo.DptNumber}.{comObjectInfo.DpstNumber}" +
                                     $"\n\nFor solve this problem it will be applied the datapoint type but not the subtype";
-                                _logger.ErrorFormat(msg);
+                                _logger?.ErrorFormat(msg);
                                 MessageBoxButton messageBoxButton = MessageBoxButton.OK;
                                 MessageBoxImage icon = MessageBoxImage.Error;
                                 // Blocks the calling thread until the user confirms; the type
@@ -502,6 +499,7 @@ namespace Ixmebex.KnxPanel.Model
                             comObjectInstanceRef.WriteFlag = comObjectInfo.Flags.Contains("W");
                             comObjectInstanceRef.UpdateFlag = comObjectInfo.Flags.Contains("U");
                             comObjectInstanceRef.TransmitFlag = comObjectInfo.Flags.Contains("T");
+                            comObjectInstanceRef.ReadOnInitFlag = comObjectInfo.Flags.Contains("I");
                             this._logger?.DebugFormat("Object#{0} {1}: Set Flags {2}", numberNameKeyValuePair.Key,
                                 comObjectInfo.Name, comObjectInfo.Flags);
                         }
