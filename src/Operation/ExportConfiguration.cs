@@ -98,7 +98,7 @@ namespace Ixmebex.KnxPanel.Operation
             };
 
             var jsonDeviceInfo = Newtonsoft.Json.JsonConvert.SerializeObject(device_info, Newtonsoft.Json.Formatting.Indented);
-            var compressedInformation = Vision_FkpFile.ZlibCompressed(Encoding.ASCII.GetBytes(jsonDeviceInfo));
+            var compressedInformation = Vision_FkpFile.ZlibCompressed(Encoding.UTF8.GetBytes(jsonDeviceInfo));
 
             // The device info part is the plain ASCII identifier followed straight by the
             // zlib-compressed JSON, with no separator between them.
