@@ -83,7 +83,7 @@ namespace Ixmebex.KnxPanel.ViewModel
             path = ServiceProvider.GetService<IDialogService>(_serviceProvider).ShowOpenFileDialog(
                                             IxmebexAppVm.DefaultPath,
                                             Properties.Resources.EtsKiqFileFilter + "|*" + FileExtension,
-                                            FileExtension.Substring(1, 3));
+                                            FileExtension.Substring(1));
             // A null path means the user cancelled the dialog, and nothing is imported.
             if (path == null) return;
 
