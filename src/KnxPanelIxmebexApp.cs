@@ -114,8 +114,8 @@ namespace Ixmebex.KnxPanel
         /// </remarks>
         public XmlDocument Configuration
         {
-            // Built lazily, so a null from the host or a dialog cancel yields a fresh document
-            // with only the declaration and an empty AppId root.
+            // Built lazily, so a null from the host yields a fresh document with only the
+            // declaration and an empty AppId root.
             get { return _configuration ?? (_configuration = CreateDoc()); }
         }
 
@@ -261,6 +261,8 @@ namespace Ixmebex.KnxPanel
 
             // The dialog edits the host's documents in place through the UserConfiguration
             // property, which binds to these instances.
+            var previousConfiguration = _configuration;
+            var previousUserConfiguration = _userConfiguration;
             _configuration = configuration;
             _userConfiguration = userConfiguration;
 
@@ -272,10 +274,10 @@ namespace Ixmebex.KnxPanel
 
             if (view.ShowDialog() != true)
             {
-                // On cancel both fields are cleared, so the next access rebuilds default documents
-                // instead of keeping the unconfirmed edits.
-                _configuration = null;
-                _userConfiguration = null;
+                // On cancel both fields get back the documents held before the dialog, so the
+                // host's stored settings are not replaced by defaults.
+                _configuration = previousConfiguration;
+                _userConfiguration = previousUserConfiguration;
                 return false;
             }
 
