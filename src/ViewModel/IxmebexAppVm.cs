@@ -65,10 +65,10 @@ namespace Ixmebex.KnxPanel.ViewModel
         public ICommand ImportFileCommand => _importFileCommand ?? (_importFileCommand = new RelayCommand<string>(SelectFile, _ => this.CanImport));
 
         /// <summary>
-        /// Counts the wrapped list, not the selection, so the value stays fixed for the life of
-        /// this view model.
+        /// Counts the wrapped list, not the selection, and is false while a background operation
+        /// runs, since Run accepts only one at a time.
         /// </summary>
-        public bool CanImport => _devices.Count() == 1;
+        public bool CanImport => _devices.Count() == 1 && !BackgroundOperationRunning;
 
         /// <summary>
         /// Prompt for a file path and run the operation to read it.
@@ -137,7 +137,7 @@ namespace Ixmebex.KnxPanel.ViewModel
         /// <summary>
         /// ICommand to update ETS to latest diff file.
         /// </summary>
-        public ICommand UpdateFileCommand => _updateFileCommand ?? (_updateFileCommand = new RelayCommand(UpdateFile));
+        public ICommand UpdateFileCommand => _updateFileCommand ?? (_updateFileCommand = new RelayCommand(UpdateFile, () => this.CanImport));
 
         private void UpdateFile()
         {
@@ -163,9 +163,9 @@ namespace Ixmebex.KnxPanel.ViewModel
         public ICommand ExportFileCommand => _exportFileCommand ?? (_exportFileCommand = new RelayCommand(ExportFile, () => this.CanExport));
 
         /// <summary>
-        /// Uses the same single-device rule as CanImport.
+        /// Uses the same rules as CanImport.
         /// </summary>
-        public bool CanExport => _devices.Count() == 1;
+        public bool CanExport => _devices.Count() == 1 && !BackgroundOperationRunning;
 
         private void ExportFile()
         {
