@@ -165,10 +165,9 @@ namespace Ixmebex.KnxPanel.Model
         {
             // An id with two numeric parts after the prefix yields type and subtype; any other id
             // yields only the second dash-separated part as the type, with subtype 0.
-            Regex r = new Regex("^DPST-\\d+-\\d+$");
+            Regex regDatapoint = new Regex("^DPST-\\d+-\\d+$");
 
             var dic = new Dictionary<uint, ComObjectInfo>();
-            Regex regDatapoint = r;
             foreach (ComObjectInstanceRef co in this._device.ActiveComObjectInstanceRefs)
             {
                 string flag = "";
@@ -475,11 +474,9 @@ namespace Ixmebex.KnxPanel.Model
                                     $"Error decoding datapoint subtype for the Group Object:\n\n   {comObjectInstanceRef.Number}. {comObjectInstanceRef.Text} with DTST = {comObjectInfo.DptNumber}.{comObjectInfo.DpstNumber}" +
                                     $"\n\nFor solve this problem it will be applied the datapoint type but not the subtype";
                                 _logger?.ErrorFormat(msg);
-                                MessageBoxButton messageBoxButton = MessageBoxButton.OK;
-                                MessageBoxImage icon = MessageBoxImage.Error;
                                 // Blocks the calling thread until the user confirms; the type
                                 // alone is then applied.
-                                MessageBoxResult result = MessageBox.Show(msg, "Error", messageBoxButton, icon,
+                                MessageBox.Show(msg, "Error", MessageBoxButton.OK, MessageBoxImage.Error,
                                     MessageBoxResult.Yes);
 
                                 comObjectInstanceRef.DatapointTypes.AddDatapointType(datapointType);

@@ -47,22 +47,19 @@ namespace Ixmebex.KnxPanel.Model
                             // checks never see null.
                             if (deviceVersion != null)
                             {
-                                Vision_Version visionVersion = JsonConvert.DeserializeObject<Vision_Version>(deviceVersion.ToString());
-                                this.device = visionVersion;
+                                this.device = JsonConvert.DeserializeObject<Vision_Version>(deviceVersion.ToString());
                             }
 
                             JObject ixmebexVersion = versionInfoObject["ixmebex"] as JObject;
                             if (ixmebexVersion != null)
                             {
-                                Vision_Version visionVersion = JsonConvert.DeserializeObject<Vision_Version>(ixmebexVersion.ToString());
-                                this.ixmebex = visionVersion;
+                                this.ixmebex = JsonConvert.DeserializeObject<Vision_Version>(ixmebexVersion.ToString());
                             }
 
                             JObject configuratorVersion = versionInfoObject["configurator"] as JObject;
                             if (configuratorVersion != null)
                             {
-                                Vision_Version visionVersion = JsonConvert.DeserializeObject<Vision_Version>(configuratorVersion.ToString());
-                                this.configurator = visionVersion;
+                                this.configurator = JsonConvert.DeserializeObject<Vision_Version>(configuratorVersion.ToString());
                             }
                         }
                     }
