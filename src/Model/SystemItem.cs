@@ -76,7 +76,7 @@ namespace Ixmebex.KnxPanel.Model
                             }
                             catch (Exception e)
                             {
-                                logger?.ErrorFormat("Error parsing packed json file: {0}", new object[] { e });
+                                logger?.ErrorFormat("Error parsing packed json file: {0}", e);
                                 throw new Exception(Properties.Resources.ErrorMessage_InvalidFormat);
                             }
                         }

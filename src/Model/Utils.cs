@@ -153,7 +153,7 @@ namespace Ixmebex.KnxPanel.Model
             // ascending id order.
             foreach (var o in comObjectIDsChanged.OrderBy(b => b))
             {
-                IEnumerable<string> gas = device.GetConnectedGroupAddresses(o).Select(g => g);
+                IEnumerable<string> gas = device.GetConnectedGroupAddresses(o);
                 string connections = string.Join(", ", gas);
                 if (!string.IsNullOrEmpty(connections))
                     differences.Add(string.Format(Properties.Resources.Text_GroupObjectWithConnections_Change, o, connections));
@@ -161,7 +161,7 @@ namespace Ixmebex.KnxPanel.Model
 
             foreach (var o in comObjectIDsDeleted.OrderBy(b => b))
             {
-                IEnumerable<string> gas = device.GetConnectedGroupAddresses(o).Select(g => g);
+                IEnumerable<string> gas = device.GetConnectedGroupAddresses(o);
                 string connections = string.Join(", ", gas);
                 if (!string.IsNullOrEmpty(connections))
                     differences.Add(string.Format(Properties.Resources.Text_GroupObjectWithConnections_Delete, o, connections));

@@ -238,7 +238,7 @@ namespace Ixmebex.KnxPanel.Model
                             }
                             catch (Exception e)
                             {
-                                logger?.ErrorFormat("Error parsing packed json file: {0}", new object[] { e });
+                                logger?.ErrorFormat("Error parsing packed json file: {0}", e);
                                 throw new Exception(Properties.Resources.ErrorMessage_InvalidFormat);
                             }
                         }
@@ -325,7 +325,7 @@ namespace Ixmebex.KnxPanel.Model
         /// </summary>
         private bool IsBitSet(uint b, int pos)
         {
-            return (((uint)b & (1 << pos)) != 0);
+            return ((b & (1 << pos)) != 0);
         }
     }
 }

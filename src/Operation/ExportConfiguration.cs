@@ -93,7 +93,7 @@ namespace Ixmebex.KnxPanel.Operation
                 address = _device.IndividualAddressString,
                 location = _device.Location,
                 name = _device.Name,
-                rooms = AllBuildingPartNames.Select(b => b).ToArray()
+                rooms = AllBuildingPartNames.ToArray()
 
             };
 

@@ -91,7 +91,7 @@ namespace Ixmebex.KnxPanel.Operation
                 {
                     // The DPST is padded to three digits, and a missing one counts as 0. For
                     // example, DPT 5 with DPST 1 shows as "5.001".
-                    string old_dpst = old_comObject.DptNumber.ToString() + "." + string.Format("{0:000}", old_comObject.DpstNumber.HasValue ? old_comObject.DpstNumber : 0); ;
+                    string old_dpst = old_comObject.DptNumber.ToString() + "." + string.Format("{0:000}", old_comObject.DpstNumber.HasValue ? old_comObject.DpstNumber : 0);
                     string new_dpst = new_comObject.DptNumber.ToString() + "." + string.Format("{0:000}", new_comObject.DpstNumber.HasValue ? new_comObject.DpstNumber : 0);
                     ETS_Diff_Object _diffObject = new ETS_Diff_Object(active_com_objects.Key,
                                                                       old_comObject.Name,
@@ -132,7 +132,7 @@ namespace Ixmebex.KnxPanel.Operation
                 }
                 else
                 {
-                    string old_dpst = old_comObject.DptNumber.ToString() + "." + string.Format("{0:000}", old_comObject.DpstNumber.HasValue ? old_comObject.DpstNumber : 0); ;
+                    string old_dpst = old_comObject.DptNumber.ToString() + "." + string.Format("{0:000}", old_comObject.DpstNumber.HasValue ? old_comObject.DpstNumber : 0);
 
                     var _diffObject = new ETS_Diff_Object(active_com_objects.Key,
                                                           old_comObject.Name,
