@@ -88,12 +88,12 @@ namespace Ixmebex.KnxPanel.Model
             if (!IsEmpty(versions.configurator))
                 version = versions.configurator;
 
-            Version _knxClass = Assembly.GetExecutingAssembly().GetName().Version;
-            int _majorKnxClass = _knxClass.Major;
+            Version _assemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
+            int _majorAssemblyVersion = _assemblyVersion.Major;
             int _majorVisionVersion = GetVersionMajor(version);
-            if (_majorVisionVersion != _majorKnxClass)
+            if (_majorVisionVersion != _majorAssemblyVersion)
             {
-                throw new Exception(String.Format(Properties.Resources.ErrorMessage_DifferentMajorVersion, version.major, _majorKnxClass));
+                throw new Exception(String.Format(Properties.Resources.ErrorMessage_DifferentMajorVersion, version.major, _majorAssemblyVersion));
             }
 
             return version;

@@ -73,7 +73,7 @@ namespace Ixmebex.KnxPanel.Operation
         /// </summary>
         public bool CheckImportDifference(Dictionary<uint, ComObjectInfo> newComObjectsToRelease)
         {
-            bool b = false;
+            bool confirmed = false;
 
             diff_New_ActiveComObjects = new Dictionary<uint, ETS_Diff_Object>();
 
@@ -149,8 +149,8 @@ namespace Ixmebex.KnxPanel.Operation
                 }
             }
 
-            // If no dialog service is registered, b stays false, so any difference cancels the
-            // import.
+            // If no dialog service is registered, confirmed stays false, so any difference
+            // cancels the import.
             if (diff_New_ActiveComObjects.Count() > 0)
             {
                 var service = ServiceProvider.GetService<IDialogService>(_serviceProvider);
@@ -160,10 +160,10 @@ namespace Ixmebex.KnxPanel.Operation
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         var Dialog = new DifferenceOverviewDialog(diff_New_ActiveComObjects); 
-                        b = (bool)Dialog.ShowDialog();
+                        confirmed = (bool)Dialog.ShowDialog();
                     });
                 }
-                if (b == false)
+                if (confirmed == false)
                     return false;
             }
 

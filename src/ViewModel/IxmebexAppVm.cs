@@ -25,7 +25,6 @@ namespace Ixmebex.KnxPanel.ViewModel
         /// operations, so all of them must agree on it.
         /// </summary>
         private const string FileExtension = ".etskiq";
-        private const int ApplicationNumber = 525;
         private const string LogoFileName = "CALRONOR_logo.png";
 
         private ETS_Objects _ets_objects;
@@ -98,7 +97,7 @@ namespace Ixmebex.KnxPanel.ViewModel
 
             // A new ETS_Objects is built for each import, so no state is carried over from an
             // earlier run.
-            _ets_objects = new ETS_Objects(_getTitle, _project, _device, _serviceProvider, previous_path, KnxPanelIxmebexApp.Logger, ApplicationNumber);
+            _ets_objects = new ETS_Objects(_getTitle, _project, _device, _serviceProvider, previous_path, KnxPanelIxmebexApp.Logger, ManufacturerConstants.KnxManufacturerId);
 
             var importOperation = new ImportConfiguration(_ets_objects);
             importOperation.Initialize(FileExtension);
@@ -188,7 +187,7 @@ namespace Ixmebex.KnxPanel.ViewModel
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
 
             // start export operation
-            var exportOperation = new ExportConfiguration(KnxPanelIxmebexApp.Logger, ApplicationNumber, FileExtension);
+            var exportOperation = new ExportConfiguration(KnxPanelIxmebexApp.Logger, ManufacturerConstants.KnxManufacturerId, FileExtension);
             var task = exportOperation.ExportAsync(_project, _device, filePath, CancellationToken,
                                     (percent, text) => this.ReportProgress(percent, text));
 
